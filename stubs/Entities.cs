@@ -190,7 +190,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public void EvaluateHatch(bool underEstimateNumberOfLines) { }
         public override Extents3d GeometricExtents
         {
-            get { return Bounds(boundary.SelectMany(id => new[] { ((Entity)id.obj).GeometricExtents.MinPoint, ((Entity)id.obj).GeometricExtents.MaxPoint })); }
+            get { return Bounds(boundary.Select(id => ((Entity)id.obj).GeometricExtents).SelectMany(e => new[] { e.MinPoint, e.MaxPoint })); }
         }
     }
 

@@ -41,7 +41,10 @@ namespace ZWTraffic.Tests
         public static T Add<T>(T entity) where T : Entity
         {
             using (Transaction tr = Doc.Database.TransactionManager.StartTransaction())
+            {
                 ZWDrawer.Add(entity, tr);
+                tr.Commit();
+            }
             return entity;
         }
     }

@@ -174,6 +174,7 @@ namespace ZWTraffic.Tests
                     ZWDrawer.Add(br, tr);
                     group.Append(br.Id);
                 }
+                tr.Commit();
                 return sign;
             }
         }
