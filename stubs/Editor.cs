@@ -1,6 +1,7 @@
-// Stand-in for ZWCAD's .NET API (ZwSoft.ZwCAD.ApplicationServices, .EditorInput, .Runtime): one active document that
-// exists from first use. The Editor answers its prompts from standard input, one line each as ZWCAD's command line
-// takes them: a point as x,y, a keyword, an entity by the handle that the stand-in gave it, an empty line for Enter.
+// Stand-in for ZWCAD's .NET API (ZwSoft.ZwCAD.ApplicationServices, .EditorInput, .Runtime): an active document that
+// exists from first use; setting MdiActiveDocument switches to another drawing. The Editor answers its prompts from
+// standard input, one line each as ZWCAD's command line takes them: a point as x,y, a keyword, an entity by the handle
+// that the stand-in gave it, an empty line for Enter.
 // ZWCAD's own commands (FILLET, OFFSET, ERASE) are not rebuilt: Command echoes the command line it is given.
 using System;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace ZwSoft.ZwCAD.ApplicationServices
 
     public class DocumentCollection
     {
-        public Document MdiActiveDocument { get; } = new Document();
+        public Document MdiActiveDocument { get; set; } = new Document();
     }
 }
 

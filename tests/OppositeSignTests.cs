@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.Colors;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.EditorInput;
@@ -8,6 +9,7 @@ using ZwSoft.ZwCAD.Geometry;
 using ZWLibrary;
 using ZWTraffic.Vertical;
 using ZWTraffic.Vertical.OppositeSign;
+using Application = ZwSoft.ZwCAD.ApplicationServices.Core.Application;
 
 namespace ZWTraffic.Tests
 {
@@ -129,6 +131,22 @@ namespace ZWTraffic.Tests
             Assert.Equal(2, Block("E-18a_").Count(e => e.Layer == "ZWTraffic_Grey_255_0_0"));
             Color grey = Layer("ZWTraffic_Grey_255_0_0").Color;
             Assert.Equal(new byte[] { 76, 76, 76 }, new[] { grey.Red, grey.Green, grey.Blue });
+        }
+
+        [Fact]
+        public void E17aInASecondDrawingGetsItsE18aInThatDrawing()
+        {
+            BlockReference description;
+            Group group;
+            Document first = Drawing.Doc;
+            Turn(PlaceSign("E-17a-3", out description, out group, TownSign()), false);
+            Application.DocumentManager.MdiActiveDocument = new Document();
+            try
+            {
+                Turn(PlaceSign("E-17a-3", out description, out group, TownSign()), false);
+                Assert.Equal(4, Block("E-18a-3").Length);
+            }
+            finally { Application.DocumentManager.MdiActiveDocument = first; }
         }
 
         static Polyline Outline(string layer, double x0, double y0, double x1, double y1, double bulge = 0)

@@ -1,9 +1,12 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using Xunit;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.Geometry;
 using ZWLibrary;
+using ZWTraffic.Base;
 using ZWTraffic.Vertical;
 using ZWTraffic.Vertical.T6;
 using Application = ZwSoft.ZwCAD.ApplicationServices.Core.Application;
@@ -63,6 +66,25 @@ namespace ZWTraffic.Tests
             Assert.Contains(new VTexts().get("IDS_NotAPolyline"), output);
             Assert.False(other.IsErased);
             Assert.Equal(count, Drawing.ModelSpace().Count);
+        }
+
+        [Fact]
+        public void DecimalWidthWithADotIsReadTheSameUnderAPolishLocale()
+        {
+            string ini = ZWTraffic_App.ConfigsPath + @"\T-6.ini", shipped = File.ReadAllText(ini);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            File.AppendAllText(ini, "\n[Narrow],2.5,5,0\n");
+            CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+            try
+            {
+                Drawing.Run("0,0\n10,0\n\n", () => Road.Draw(T6_cfgs.Get("[Narrow]"), new VTexts()));
+                Assert.Equal(2.5, LastPolyline().GetStartWidthAt(0));
+            }
+            finally
+            {
+                File.WriteAllText(ini, shipped);
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

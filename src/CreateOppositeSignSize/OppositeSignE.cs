@@ -17,6 +17,7 @@ namespace ZWTraffic.Vertical.OppositeSign
 
         internal static void E17(BlockReference SV, bool isGrey, Transaction tr)
         {
+            Database db = SV.Database;
             BlockTableRecord blk = (BlockTableRecord)tr.GetObject(SV.BlockTableRecord, OpenMode.ForRead);
             BlockTable bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
             LayerTable gc = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using ZWTraffic.Base;
 
@@ -17,9 +18,9 @@ namespace ZWTraffic.Vertical.T6
                 {
                     return new T6_cfg
                     {
-                        szerokosc = double.Parse(linia[1]),
-                        zaokraglenie = double.Parse(linia[2]),
-                        odsuniecie = double.Parse(linia[3])
+                        szerokosc = double.Parse(linia[1], CultureInfo.InvariantCulture),
+                        zaokraglenie = double.Parse(linia[2], CultureInfo.InvariantCulture),
+                        odsuniecie = double.Parse(linia[3], CultureInfo.InvariantCulture)
                     };
                 }
             }
