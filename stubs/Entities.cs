@@ -233,7 +233,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public ObjectId BlockTableRecord { get; }
         public string Name { get { return ((BlockTableRecord)BlockTableRecord.obj).Name; } }
         public AttributeCollection AttributeCollection { get; private set; }
-        public Extents3d GeomExtents { get { return GeometricExtents; } }
 
         /// <summary>The corners of the block's entities' extents, scaled, turned and moved as this reference places them.</summary>
         public override Extents3d GeometricExtents

@@ -175,8 +175,8 @@ namespace ZWTraffic.Vertical.OppositeSign
 
             ZWLibrary.ZWDrawer.Add(newsignoppo, tr);
             newsignoppo.Rotation = 0;
-            inputheight = ((newsignoppo.GeomExtents.MaxPoint.Y - newsignoppo.GeomExtents.MinPoint.Y));
-            width = ((newsignoppo.GeomExtents.MaxPoint.X - newsignoppo.GeomExtents.MinPoint.X));
+            inputheight = ((newsignoppo.GeometricExtents.MaxPoint.Y - newsignoppo.GeometricExtents.MinPoint.Y));
+            width = ((newsignoppo.GeometricExtents.MaxPoint.X - newsignoppo.GeometricExtents.MinPoint.X));
             newsignoppo.Rotation = SV.Rotation;
 
             Matrix3d ucs = Matrix3d.Rotation(SV.Rotation, Vector3d.ZAxis, newsignoppo.Position);

@@ -259,8 +259,8 @@ namespace ZWTraffic.Vertical.OppositeSign
         SV.Rotation = 0;
 
 
-            double height = SV.GeomExtents.MaxPoint.Y - SV.GeomExtents.MinPoint.Y;
-            double width = SV.GeomExtents.MaxPoint.X - SV.GeomExtents.MinPoint.X;
+            double height = SV.GeometricExtents.MaxPoint.Y - SV.GeometricExtents.MinPoint.Y;
+            double width = SV.GeometricExtents.MaxPoint.X - SV.GeometricExtents.MinPoint.X;
         
         // Revert back to original rotation
         SV.Rotation = blkRotation;
