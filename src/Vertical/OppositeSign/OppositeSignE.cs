@@ -20,7 +20,7 @@ namespace ZWTraffic.Vertical.OppositeSign
             Database db = SV.Database;
             BlockTableRecord blk = (BlockTableRecord)tr.GetObject(SV.BlockTableRecord, OpenMode.ForRead);
             BlockTable bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-            LayerTable gc = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
+            LayerTable layerTbl = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
 
             // Generate block name
             string blockName = blk.Name.Substring(0, 3) + "8" + blk.Name.Substring(4);
@@ -54,12 +54,11 @@ namespace ZWTraffic.Vertical.OppositeSign
                 }
 
                 // Get white polylines from the source block
-                List<Polyline> srcPls = findWhitePolylines(blk, gc, tr);
+                List<Polyline> srcPls = findWhitePolylines(blk, layerTbl, tr);
                 List<Polyline> closedPls = srcPls.Where(p => p.Closed).OrderByDescending(p => p.Area).ToList();
 
                 // Find the target polyline
                 Polyline targetBox = closedPls[1]; // Second largest (inner border)
-                Polyline targetCross = closedPls[0]; // Largest (outer background)
 
                 // Compute extents of ALL entities already copied into newBlk (graphics part)
                 Extents3d? graphicsExtents = null;
@@ -91,24 +90,24 @@ namespace ZWTraffic.Vertical.OppositeSign
                 List<Polyline> newPls = null;
                 if (graphicsExtents.HasValue)
                 {
-                    Polyline rect = new Polyline();
+                    Polyline diagonal = new Polyline();
                     Point2d p1 = new Point2d(graphicsExtents.Value.MinPoint.X, graphicsExtents.Value.MinPoint.Y);
                     Point2d p2 = new Point2d(graphicsExtents.Value.MaxPoint.X, graphicsExtents.Value.MaxPoint.Y);
-                    rect.AddVertexAt(0, p1, 0, 0, 0);
-                    rect.AddVertexAt(1, p2, 0, 0, 0);
+                    diagonal.AddVertexAt(0, p1, 0, 0, 0);
+                    diagonal.AddVertexAt(1, p2, 0, 0, 0);
                     
             // Offset the diagonal by ±25
-            Polyline crossBorder1 = rect.GetOffsetCurves(25)
+            Polyline crossBorder1 = diagonal.GetOffsetCurves(25)
                 .OfType<Polyline>()
                 .FirstOrDefault();
-            Polyline crossBorder2 = rect.GetOffsetCurves(-25)
+            Polyline crossBorder2 = diagonal.GetOffsetCurves(-25)
                 .OfType<Polyline>()
                 .FirstOrDefault();
                     newPls = new List<Polyline> { crossBorder1, crossBorder2 };
                 }
 
                 // Find intersection points
-                List<Point3d> intIPs = new List<Point3d>();
+                List<Point3d> intersectionPoints = new List<Point3d>();
                 
                 foreach (Polyline newPl in newPls)
                 {
@@ -118,64 +117,64 @@ namespace ZWTraffic.Vertical.OppositeSign
                         pointsOfCollision, IntPtr.Zero, IntPtr.Zero);
                     foreach (Point3d point in pointsOfCollision)
                     {
-                        intIPs.Add(point);
+                        intersectionPoints.Add(point);
                     }
                 }
                 
 
-                Polyline temp = new Polyline();
+                Polyline crossBar = new Polyline();
                 // Creating new Polyline using intersection Points
-                for (int i = 0; i < intIPs.Count; i++)
+                for (int i = 0; i < intersectionPoints.Count; i++)
                 {
-                    Point2d pt = new Point2d(intIPs[i].X, intIPs[i].Y);
-                    temp.AddVertexAt(i, pt, 0, 0, 0);
+                    Point2d pt = new Point2d(intersectionPoints[i].X, intersectionPoints[i].Y);
+                    crossBar.AddVertexAt(i, pt, 0, 0, 0);
                 }
 
-                Point2d p0 = new Point2d(temp.GetPoint2dAt(3).X, temp.GetPoint2dAt(0).Y);
+                Point2d p0 = new Point2d(crossBar.GetPoint2dAt(3).X, crossBar.GetPoint2dAt(0).Y);
                 Point2d pS = new Point2d(p0.X, p0.Y + 5);
                 Point2d pE = new Point2d(p0.X + 5, p0.Y);
                 double bulge = Math.Tan(2 * Math.Asin(pS.GetDistanceTo(pE) / 10) / 4);
 
-                temp.AddVertexAt(4, pS, bulge, 0, 0);
-                temp.AddVertexAt(5, pE, 0, 0, 0);
+                crossBar.AddVertexAt(4, pS, bulge, 0, 0);
+                crossBar.AddVertexAt(5, pE, 0, 0, 0);
 
-                p0 = new Point2d(temp.GetPoint2dAt(1).X, temp.GetPoint2dAt(2).Y);
+                p0 = new Point2d(crossBar.GetPoint2dAt(1).X, crossBar.GetPoint2dAt(2).Y);
                 pS = new Point2d(p0.X, p0.Y - 5);
                 pE = new Point2d(p0.X - 5, p0.Y);
                 
-                temp.AddVertexAt(2, pS, bulge, 0, 0);
-                temp.AddVertexAt(3, pE, 0, 0, 0);
+                crossBar.AddVertexAt(2, pS, bulge, 0, 0);
+                crossBar.AddVertexAt(3, pE, 0, 0, 0);
 
-                temp.Closed = true;
-                newBlk.AppendEntity(temp);
-                tr.AddNewlyCreatedDBObject(temp, true);
+                crossBar.Closed = true;
+                newBlk.AppendEntity(crossBar);
+                tr.AddNewlyCreatedDBObject(crossBar, true);
 
                 string layerName = isGrey ? "ZWTraffic_Grey_255_0_0" : "ZWTraffic_Color_255_0_0";
 
                 // Create or Check Layer
-                if (!gc.Has(layerName))
+                if (!layerTbl.Has(layerName))
                 {
-                    gc.UpgradeOpen();
-                    LayerTableRecord gclass = new LayerTableRecord()
+                    layerTbl.UpgradeOpen();
+                    LayerTableRecord newLayer = new LayerTableRecord()
                     {
                         Name = layerName,
                     };
                     if (!isGrey)
                     {
-                        gclass.Color = Color.FromRgb(255, 0, 0);
+                        newLayer.Color = Color.FromRgb(255, 0, 0);
                     }
 
                     else
                     {
-                        gclass.Color = Color.FromRgb(76, 76, 76);
+                        newLayer.Color = Color.FromRgb(76, 76, 76);
                     }
-                    gc.Add(gclass);
-                    tr.AddNewlyCreatedDBObject(gclass, true);
+                    layerTbl.Add(newLayer);
+                    tr.AddNewlyCreatedDBObject(newLayer, true);
                 }
 
                 // Apply color/ByLayer
-                temp.Layer = layerName;
-                temp.Color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
+                crossBar.Layer = layerName;
+                crossBar.Color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
 
                 // Solid Fill
                 Hatch hatch = new Hatch();
@@ -183,7 +182,7 @@ namespace ZWTraffic.Vertical.OppositeSign
                 hatch.SetHatchPattern(HatchPatternType.PreDefined,"SOLID");
                 newBlk.AppendEntity(hatch);
                 tr.AddNewlyCreatedDBObject(hatch , true);
-                hatch.AppendLoop(HatchLoopTypes.Outermost, new ObjectIdCollection { temp.Id });
+                hatch.AppendLoop(HatchLoopTypes.Outermost, new ObjectIdCollection { crossBar.Id });
                 hatch.EvaluateHatch(true);
                 hatch.Layer = layerName;
                 hatch.Color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
@@ -222,7 +221,7 @@ namespace ZWTraffic.Vertical.OppositeSign
                     Entity srcEnt = tr.GetObject(objId, OpenMode.ForRead) as Entity;
                     if (srcEnt == null) continue;
 
-                    bool isWhite = false;
+                    bool onRedLayer = false;
                     if (layerTbl.Has(srcEnt.Layer))
                     {
                         var layerRec = (LayerTableRecord)tr.GetObject(layerTbl[srcEnt.Layer], OpenMode.ForRead);
@@ -231,14 +230,14 @@ namespace ZWTraffic.Vertical.OppositeSign
                         {
                             if ((lc.ColorMethod == ColorMethod.ByAci && lc.ColorIndex == 1) ||
                                 (lc.ColorMethod == ColorMethod.ByColor && lc.Red == 255 && lc.Green == 0 && lc.Blue == 0))
-                                isWhite = true;
+                                onRedLayer = true;
                         }
                         else if (lc.ColorMethod == ColorMethod.ByColor && lc.Red == 76  && lc.Green == 76 && lc.Blue == 76)
                         {
-                            isWhite = true;
+                            onRedLayer = true;
                         }
                     }
-                    if (isWhite) continue; // exclude entities on that layer
+                    if (onRedLayer) continue; // exclude entities on that layer
 
                     Entity newEnt = srcEnt.Clone() as Entity;
                     if (newEnt != null)
