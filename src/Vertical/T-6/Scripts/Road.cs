@@ -22,7 +22,6 @@ namespace ZWTraffic.Vertical.T6
             //Drawing polyline
             Document dwg = Application.DocumentManager.MdiActiveDocument;
             Editor ed = dwg.Editor;
-            Database db = dwg.Database;
 
             PromptPointOptions opt = new PromptPointOptions(txts.get("IDS_T6_First_prompt"));
             opt.Keywords.Add(txts.get("IDS_Select"));
@@ -97,10 +96,6 @@ namespace ZWTraffic.Vertical.T6
             {
                 ResultBuffer filletBuffer = new ResultBuffer();
                 SelectionSet FilletSet = SelectionSet.FromObjectIds(new ObjectId[] { polilinia.Id });
-                System.Globalization.NumberFormatInfo format = new System.Globalization.NumberFormatInfo();
-                format.NumberDecimalSeparator = ".";
-                format.NumberDecimalDigits = 4;
-                format.NumberGroupSeparator = "";
                 filletBuffer.Add(new TypedValue((int)LispDataType.Text, "_FILLET"));
                 filletBuffer.Add(new TypedValue((int)LispDataType.Text, "r"));
                 filletBuffer.Add(new TypedValue((int)LispDataType.Text, UIS_String.Rtos(zaokraglenie, ".", 4)));
@@ -112,20 +107,20 @@ namespace ZWTraffic.Vertical.T6
 
             if (odsuniecie > 0)
             {
-                ResultBuffer filletBuffer = new ResultBuffer();
-                SelectionSet FilletSet = SelectionSet.FromObjectIds(new ObjectId[] { polilinia.Id });
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, "_OFFSET"));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, UIS_String.Rtos(odsuniecie, ".", 4)));
-                filletBuffer.Add(new TypedValue((int)LispDataType.SelectionSet, FilletSet));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, "i"));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(firstPoint.X - 10, firstPoint.Y)));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(firstPoint.X + 10, firstPoint.Y)));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, "_ERASE"));
-                filletBuffer.Add(new TypedValue((int)LispDataType.SelectionSet, FilletSet));
-                filletBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
-                ed.Command(filletBuffer);
+                ResultBuffer offsetBuffer = new ResultBuffer();
+                SelectionSet OffsetSet = SelectionSet.FromObjectIds(new ObjectId[] { polilinia.Id });
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, "_OFFSET"));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, UIS_String.Rtos(odsuniecie, ".", 4)));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.SelectionSet, OffsetSet));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, "i"));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(firstPoint.X - 10, firstPoint.Y)));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(firstPoint.X + 10, firstPoint.Y)));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, "_ERASE"));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.SelectionSet, OffsetSet));
+                offsetBuffer.Add(new TypedValue((int)LispDataType.Text, ""));
+                ed.Command(offsetBuffer);
             }
 
             Application.SetSystemVariable("CMDECHO", CMDECHO_VALUE);
