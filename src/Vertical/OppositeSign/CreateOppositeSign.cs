@@ -23,7 +23,7 @@ namespace ZWTraffic.Vertical.OppositeSign
             dokument = Application.DocumentManager.MdiActiveDocument;
             Editor edytor = dokument.Editor;
 
-            kosztorysowanie.VerticalSign znak = new VerticalSign();
+            kosztorysowanie.VerticalSign znak;
             SignFactory fabrykaZnaku = new SignFactory();
             Group grupaZnaku;
             znak = fabrykaZnaku.createSign(per.ObjectId, texts, null, out grupaZnaku);
@@ -128,23 +128,21 @@ namespace ZWTraffic.Vertical.OppositeSign
                     BlockTableRecord originalbtr = (BlockTableRecord)tr.GetObject(originalbtrid, OpenMode.ForRead);
                     BlockTableRecord newbtr = new BlockTableRecord();
                     newbtr.Name = btr_name;
-                    BlockTableRecord newbtrOB = newbtr;
                     btrsdb.UpgradeOpen();
-                    ObjectId mid = btrsdb.Add(newbtrOB);
-                    tr.AddNewlyCreatedDBObject(newbtrOB, true);
+                    ObjectId newbtrid = btrsdb.Add(newbtr);
+                    tr.AddNewlyCreatedDBObject(newbtr, true);
 
                     foreach (ObjectId id in originalbtr)
                     {
                         Entity ent = (Entity)tr.GetObject(id, OpenMode.ForRead);
-                        Entity ent_copyOB = (Entity)ent.Clone();
-                        Entity ent_copy = ent_copyOB;
+                        Entity ent_copy = (Entity)ent.Clone();
                         ObjectId monochromelayerId = ZW_Modify_Color.MonochromeLayerOf(ent.Layer, tr, doc.Database);
                         ent_copy.LayerId = monochromelayerId;
-                        newbtrOB.AppendEntity(ent_copy);
+                        newbtr.AppendEntity(ent_copy);
                         tr.AddNewlyCreatedDBObject(ent_copy, true);
                     }
 
-                    btrid = mid;
+                    btrid = newbtrid;
                 }
                 else
                 {
@@ -154,10 +152,7 @@ namespace ZWTraffic.Vertical.OppositeSign
 
             if(!isGrey)//nieszare
             {
-                ObjectId originalbtrid;
-
-                blkimp.Import(path, doc.Database, tr, out originalbtrid);
-                btrid = originalbtrid;
+                blkimp.Import(path, doc.Database, tr, out btrid);
             }
 
             if (btName != null)
@@ -196,8 +191,7 @@ namespace ZWTraffic.Vertical.OppositeSign
 
                 foreach (BlockReference br in znak.Descriptions)
                 {
-                    BlockReference opposite = br;
-                    AttributeReference attr = opposite.GetAttribute("Symbol", tr);
+                    AttributeReference attr = br.GetAttribute("Symbol", tr);
                     if (attr.TextString == name)
                     {
                         AttributeReference Rename = (AttributeReference)tr.GetObject(attr.Id, OpenMode.ForWrite);
@@ -218,8 +212,7 @@ namespace ZWTraffic.Vertical.OppositeSign
 
                 foreach (BlockReference br in znak.Descriptions)
                 {
-                    BlockReference opposite = br;
-                    AttributeReference attr = opposite.GetAttribute("Symbol", tr);
+                    AttributeReference attr = br.GetAttribute("Symbol", tr);
                     if (attr.TextString == name)
                     {
                         BlockReference newbr = (BlockReference)br.Clone();

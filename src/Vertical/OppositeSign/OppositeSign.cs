@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ZwSoft.ZwCAD.ApplicationServices;
-using ZwSoft.ZwCAD.EditorInput;
 using ZWTraffic.Base;
-using Application = ZwSoft.ZwCAD.ApplicationServices.Core.Application;
 
 namespace ZWTraffic.Vertical.OppositeSign
 {
@@ -29,8 +26,6 @@ namespace ZWTraffic.Vertical.OppositeSign
         }
         private string[] wczytajPlik()
         {
-            Document doc = Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
             return File.ReadAllLines(ZWTraffic_App.ConfigsPath + "\\Alteregos.ini");
         }
     }
