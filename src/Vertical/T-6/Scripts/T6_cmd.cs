@@ -21,7 +21,7 @@ namespace ZWTraffic.Vertical.T6
         public static void DrawTramTracks()
         { T6_cmd cmd = new T6_cmd(); cmd.Run("[TramTracks]"); }
 
-        private void Run(string v)
+        private void Run(string group)
         {
             if (Init() != ErrorStatus.OK)
             {
@@ -29,7 +29,7 @@ namespace ZWTraffic.Vertical.T6
                 return;
             }
 
-            Road.Draw(T6_cfgs.Get(v), texts);
+            Road.Draw(T6_cfgs.Get(group), texts);
         }
     }
 }
